@@ -1,14 +1,9 @@
 using BepInEx;
 using R2API;
-using R2API.Utils;
 using RoR2;
 using RoR2.Skills;
 using System.Reflection;
 using UnityEngine;
-using RoR2.UI;
-using RoR2.Stats;
-using RoR2.UI.SkinControllers;
-using RoR2.UI.LogBook;
 using System.Runtime.CompilerServices;
 using UnityEngine.Networking;
 

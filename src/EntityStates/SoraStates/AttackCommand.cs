@@ -2,7 +2,6 @@ using RoR2;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Networking;
 using RoR2.Orbs;
 

@@ -1,6 +1,5 @@
 using System;
 using RoR2;
-using RoR2.Networking;
 using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;

@@ -796,7 +796,7 @@ namespace EntityStates.SoraStates
 			}
 			if (base.fixedAge > ChangeDelay && started)
 			{
-				this.manaHandler.ToWisdom((base.characterDirection.modelAnimator).gameObject.GetComponent<CharacterModel>(), base.characterDirection.modelAnimator.gameObject.GetComponent<Animator>());
+				this.ChangeForm((base.characterDirection.modelAnimator).gameObject.GetComponent<CharacterModel>(), base.characterDirection.modelAnimator.gameObject.GetComponent<Animator>());
 				outer.SetNextStateToMain();
 				return;
 			}
@@ -810,6 +810,13 @@ namespace EntityStates.SoraStates
 				base.characterMotor.velocity = Vector3.zero;
 			}
 		}
+		/// <summary>
+		/// The form this state changes to; ValourFormchange and MasterFormchange override it.
+		/// </summary>
+		protected virtual void ChangeForm(CharacterModel model, Animator animator)
+		{
+			this.manaHandler.ToWisdom(model, animator);
+		}
 		public override void OnExit()
 		{
 			base.OnExit();
@@ -820,6 +827,28 @@ namespace EntityStates.SoraStates
 		public override InterruptPriority GetMinimumInterruptPriority()
 		{
 			return InterruptPriority.Death;
+		}
+	}
+
+	/// <summary>
+	/// Valour form change: the same drive check, explosion, buffs and delay as WisdomFormchange.
+	/// </summary>
+	public class ValourFormchange : WisdomFormchange
+	{
+		protected override void ChangeForm(CharacterModel model, Animator animator)
+		{
+			GetComponent<ManaHandler>().ToValour(model, animator);
+		}
+	}
+
+	/// <summary>
+	/// Master form change: the same drive check, explosion, buffs and delay as WisdomFormchange.
+	/// </summary>
+	public class MasterFormchange : WisdomFormchange
+	{
+		protected override void ChangeForm(CharacterModel model, Animator animator)
+		{
+			GetComponent<ManaHandler>().ToMaster(model, animator);
 		}
 	}
 }
