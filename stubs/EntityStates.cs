@@ -41,9 +41,7 @@ namespace EntityStates
         public void PlayAnimation(string layerName, string animationStateName, string playbackRateParam, float duration)
         {
             Animator animator = GetModelAnimator();
-            if (!animator) return;
-            animator.SetFloat(playbackRateParam, 1f / Math.Max(duration, 1e-4f));
-            animator.Play(animationStateName, animator.GetLayerIndex(layerName));
+            if (animator) animator.Play(animationStateName, animator.GetLayerIndex(layerName));
         }
 
         public virtual void OnEnter() { }
@@ -56,7 +54,7 @@ namespace EntityStates
 
     public class BaseState : EntityState
     {
-        public float damageStat, attackSpeedStat, critStat, moveSpeedStat;
+        public float damageStat, attackSpeedStat, critStat;
 
         public override void OnEnter()
         {
@@ -64,7 +62,6 @@ namespace EntityStates
             damageStat = characterBody.damage;
             attackSpeedStat = characterBody.attackSpeed;
             critStat = characterBody.crit;
-            moveSpeedStat = characterBody.moveSpeed;
         }
 
         public bool RollCrit() => Util.CheckRoll(critStat, characterBody.master);
@@ -132,10 +129,7 @@ namespace RoR2
             return true;
         }
 
-        void Start()
-        {
-            if (state == null) SetState((EntityState)Activator.CreateInstance(mainStateType.stateType));
-        }
+        void Awake() => SetState((EntityState)Activator.CreateInstance(mainStateType.stateType));
 
         void SetState(EntityState newState)
         {

@@ -227,7 +227,6 @@ namespace RoR2
         public float health;
 
         public float fullHealth => body ? body.maxHealth : 0f;
-        public bool alive => health > 0f;
 
         void Awake()
         {
@@ -339,9 +338,8 @@ namespace RoR2.Projectile
 
     public class ProjectileDamage : MonoBehaviour
     {
-        public float damage, force;
+        public float damage;
         public bool crit;
-        public DamageColorIndex damageColorIndex;
     }
 
     /// <summary>A fired copy stands at the given position and rotation and carries its owner and damage; it does not fly.</summary>
@@ -356,9 +354,7 @@ namespace RoR2.Projectile
             projectile.GetComponent<ProjectileController>().owner = owner;
             ProjectileDamage projectileDamage = projectile.GetComponent<ProjectileDamage>();
             projectileDamage.damage = damage;
-            projectileDamage.force = force;
             projectileDamage.crit = crit;
-            projectileDamage.damageColorIndex = damageColorIndex;
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): a plain scene of GameObjects whose components get
-// Unity's Awake / Start / FixedUpdate messages when the host calls Engine.Step. No renderer, no
-// real physics: only what the mod and its host call. Not Unity's code.
+// Unity's Awake message when they come alive and FixedUpdate when the host calls Engine.Step. No
+// renderer, no real physics: only what the mod and its host call. Not Unity's code.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,7 +25,6 @@ namespace UnityEngine
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name;
 
-        public static T Instantiate<T>(T original) where T : Object => Copy(original, Vector3.zero, Quaternion.identity, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Copy(original, Vector3.zero, Quaternion.identity, parent);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Copy(original, position, rotation, null);
 
@@ -62,7 +61,6 @@ namespace UnityEngine
                 var cc = (Component)c.MemberwiseClone();
                 map[c] = cc;
                 copy.components.Add(cc);
-                if (cc is MonoBehaviour b) b.started = false;
             }
             foreach (Transform child in source.transform.children) CopyHierarchy(child.gameObject, map);
             return copy;
@@ -137,8 +135,6 @@ namespace UnityEngine
                 return prefabRoot.transform;
             }
         }
-
-        public static void DontDestroyOnLoad(Object target) { }
     }
 
     /// <summary>The engine's loop, which the host drives: one call is one fixed step of the world.</summary>
@@ -146,10 +142,7 @@ namespace UnityEngine
     {
         public static void Step()
         {
-            MonoBehaviour[] live = Object.Live().SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray();
-            foreach (MonoBehaviour b in live)
-                if (b && b.enabled && !b.started) { b.started = true; b.Send("Start"); }
-            foreach (MonoBehaviour b in live)
+            foreach (MonoBehaviour b in Object.Live().SelectMany(g => g.components.OfType<MonoBehaviour>()).ToArray())
                 if (b && b.enabled) b.Send("FixedUpdate");
             Time.fixedTime += Time.fixedDeltaTime;
             foreach (var due in Object.timedDestroys.Where(d => d.Key <= Time.fixedTime + 1e-4f).ToArray())
@@ -214,7 +207,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool started;
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         internal void Send(string message)
@@ -291,7 +283,6 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
         public void SetBool(string name, bool value) => bools[name] = value;
-        public void SetFloat(string name, float value) { }
 
         public int GetLayerIndex(string layerName)
         {

@@ -3,7 +3,6 @@ using EntityStates;
 using EntityStates.SoraStates;
 using R2API;
 using RoR2;
-using RoR2.Projectile;
 using RoR2.Skills;
 using UnityEngine;
 
