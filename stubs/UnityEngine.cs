@@ -31,13 +31,7 @@ namespace UnityEngine
         /// <summary>Copies the object with its children and components; references inside the copy point at the copy.</summary>
         static T Copy<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null)
-            {
-                var asset = (Object)original.MemberwiseClone();
-                asset.name = original.name + "(Clone)";
-                return (T)asset;
-            }
+            var source = (GameObject)(Object)original;
             var map = new Dictionary<Object, Object>();
             GameObject copy = CopyHierarchy(source, map);
             foreach (Object o in map.Values) o.Remap(map);
@@ -48,7 +42,7 @@ namespace UnityEngine
             scene.Add(copy);
             if (copy.activeInHierarchy)
                 foreach (var pair in map) if (pair.Value is MonoBehaviour b) b.Send("Awake");
-            return original is GameObject ? (T)(Object)copy : (T)map[original];
+            return (T)(Object)copy;
         }
 
         static GameObject CopyHierarchy(GameObject source, Dictionary<Object, Object> map)
@@ -96,8 +90,6 @@ namespace UnityEngine
             }
             return value;
         }
-
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
 
         public static void Destroy(Object obj, float t)
         {
@@ -171,7 +163,6 @@ namespace UnityEngine
             scene.Add(this);
         }
 
-        public GameObject gameObject => this;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) => activeSelf = value;
 
