@@ -52,6 +52,7 @@ namespace Example
 
         public T Get<T>() => Body.GetComponent<T>();
         public Animator Animator => Get<ModelLocator>().modelTransform.GetComponent<Animator>();
+        public CharacterModel Model => Get<ModelLocator>().modelTransform.GetComponent<CharacterModel>();
 
         /// <summary>Runs one command and gives the line to print after it.</summary>
         public string Run(string line)
@@ -145,12 +146,11 @@ namespace Example
             string objects = string.Join(", ", spawned);
             spawned.Clear();
             ManaHandler mana = Get<ManaHandler>();
-            CharacterModel model = Get<ModelLocator>().modelTransform.GetComponent<CharacterModel>();
             return FormattableString.Invariant($"t={Time.fixedTime - startTime:0.00} {string.Join(" ", machines)} anim=[{animations}]") +
                 FormattableString.Invariant($" pos={Body.transform.position} vel={Get<CharacterMotor>().velocity} grounded={Get<CharacterMotor>().isGrounded}") +
                 FormattableString.Invariant($" form={mana.currentForm} mana={mana.mana:0.#} manaState={mana.manaState} drive={mana.driveAmount:0.#} health={Get<HealthComponent>().health:0.#}") +
                 FormattableString.Invariant($" enemies=[{string.Join(", ", Enemies.Select(e => e.GetComponent<HealthComponent>().health.ToString("0.#", CultureInfo.InvariantCulture)))}]") +
-                $" material={model.baseRendererInfos[0].defaultMaterial?.name} controller={Animator.runtimeAnimatorController?.name}" +
+                $" material={Model.baseRendererInfos[0].defaultMaterial?.name} controller={Animator.runtimeAnimatorController?.name}" +
                 $" spawned=[{objects}]";
         }
 

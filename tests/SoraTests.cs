@@ -135,7 +135,7 @@ public class SoraTests
     {
         host.Run("enemy 0 0 2");
         ChangeForm("skill3");
-        Assert.Equal("MasterForm000", host.Get<ModelLocator>().modelTransform.GetComponent<CharacterModel>().baseRendererInfos[0].defaultMaterial.name);
+        Assert.Equal("MasterForm000", host.Model.baseRendererInfos[0].defaultMaterial.name);
         Assert.Contains("anim=[FullBody, Override:MasterAir1 | FullBody, Override:MasterAir2 | FullBody, Override:MasterStrike | FullBody, Override:Disaster]", host.Run("run 5.3 skill1"));
         host.Run("run 1.0");
         Assert.True((host.Body.transform.position + Vector3.up * 0.65f - Spawned("GravSphere(Clone)").transform.position).magnitude < 0.01f);
@@ -149,10 +149,10 @@ public class SoraTests
         Assert.True(host.Get<CharacterMotor>().velocity.y >= 11f);
         Assert.Contains("anim=[]", host.Run("run 0.3 skill2"));
         host.Run("run 2.0");
-        Mana.ToWisdom(host.Get<ModelLocator>().modelTransform.GetComponent<CharacterModel>(), host.Animator);
+        Mana.ToWisdom(host.Model, host.Animator);
         Assert.Contains("anim=[]", Run("run 0.3 jump", "run 0.3 skill2"));
         host.Run("run 2.0");
-        Mana.ToMaster(host.Get<ModelLocator>().modelTransform.GetComponent<CharacterModel>(), host.Animator);
+        Mana.ToMaster(host.Model, host.Animator);
         Assert.Contains("anim=[Body:AerialDodge]", Run("run 0.3 jump", "run 0.3 skill2"));
     }
 
@@ -161,7 +161,7 @@ public class SoraTests
     {
         Assert.Contains("anim=[Body:QuickRun]", Run("run 0.3 move:0,1", "run 0.4 move:0,1 skill2"));
         Assert.True(host.Body.transform.position.z > 10f);
-        Mana.ToMaster(host.Get<ModelLocator>().modelTransform.GetComponent<CharacterModel>(), host.Animator);
+        Mana.ToMaster(host.Model, host.Animator);
         Assert.Contains("anim=[]", host.Run("run 0.4 move:0,1 skill2"));
     }
 
@@ -178,7 +178,7 @@ public class SoraTests
         host.Run("hit 10");
         Assert.Equal(100f, host.Get<HealthComponent>().health);
 
-        Mana.ToValour(host.Get<ModelLocator>().modelTransform.GetComponent<CharacterModel>(), host.Animator);
+        Mana.ToValour(host.Model, host.Animator);
         Assert.Contains("Weapon=Idle anim=[]", host.Run("run 0.3 skill2"));
         Assert.Equal(80f, Mana.mana);
     }
@@ -261,7 +261,7 @@ public class SoraTests
         host.Run("run 0.1 skill4");
         Assert.Equal(new[] { global::SoraKH2.SoraKH2.valourFormChange, global::SoraKH2.SoraKH2.wisdomFormChange, global::SoraKH2.SoraKH2.masterFormChange },
             new[] { Skills.primary, Skills.secondary, Skills.utility }.Select(s => s.skillDef));
-        Mana.ToWisdom(host.Get<ModelLocator>().modelTransform.GetComponent<CharacterModel>(), host.Animator);
+        Mana.ToWisdom(host.Model, host.Animator);
         string line = host.Run("run 0.1 skill4");
         Assert.Contains("form=BaseForm", line);
         Assert.Contains("material=BaseForm000 controller=BaseFormAnimator", line);

@@ -52,11 +52,11 @@ namespace SoraKH2
             return skillDef;
         }
 
-        private static GenericSkill AddSkill(GameObject body, string name, SkillDef skillDef)
+        private static GenericSkill AddSkill<T>(GameObject body, string name, Sprite icon, bool mustKeyPress) where T : EntityState
         {
             GenericSkill skill = body.AddComponent<GenericSkill>();
             skill.skillName = name;
-            skill.SetBaseSkill(skillDef);
+            skill.SetBaseSkill(Skill<T>(name, icon, mustKeyPress));
             return skill;
         }
 
@@ -107,14 +107,14 @@ namespace SoraKH2
             body.AddComponent<MagicLockOn>();
 
             SkillLocator skillLocator = body.AddComponent<SkillLocator>();
-            skillLocator.primary = AddSkill(body, "AttackCommand", Skill<AttackCommand>("AttackCommand", Assets.iconPrimary, false));
-            skillLocator.secondary = AddSkill(body, "M2Select", Skill<M2Select>("M2Select", Assets.iconSecondary, true));
-            skillLocator.utility = AddSkill(body, "MagicMenu", Skill<MagicMenu>("MagicMenu", Assets.iconUtility, true));
-            skillLocator.special = AddSkill(body, "DriveMenu", Skill<DriveMenu>("DriveMenu", Assets.iconSpecial, true));
-            AddSkill(body, "Fire", Skill<Fire>("Fire", Assets.iconFire, true));
-            AddSkill(body, "Blizzard", Skill<Blizzard>("Blizzard", Assets.iconBlizzard, true));
-            AddSkill(body, "Thunder", Skill<Thunder>("Thunder", Assets.iconThunder, true));
-            AddSkill(body, "Magnet", Skill<Magnet>("Magnet", Assets.iconMagnet, true));
+            skillLocator.primary = AddSkill<AttackCommand>(body, "AttackCommand", Assets.iconPrimary, false);
+            skillLocator.secondary = AddSkill<M2Select>(body, "M2Select", Assets.iconSecondary, true);
+            skillLocator.utility = AddSkill<MagicMenu>(body, "MagicMenu", Assets.iconUtility, true);
+            skillLocator.special = AddSkill<DriveMenu>(body, "DriveMenu", Assets.iconSpecial, true);
+            AddSkill<Fire>(body, "Fire", Assets.iconFire, true);
+            AddSkill<Blizzard>(body, "Blizzard", Assets.iconBlizzard, true);
+            AddSkill<Thunder>(body, "Thunder", Assets.iconThunder, true);
+            AddSkill<Magnet>(body, "Magnet", Assets.iconMagnet, true);
             return body;
         }
     }
