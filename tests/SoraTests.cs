@@ -128,6 +128,14 @@ public class SoraTests
         Assert.Equal(start - 12f * 3.2f, EnemyHealth, 3);
         Assert.Contains("Body:AtckFinishWisdom", host.Run("run 1.7 skill1") + host.Run("run 2.7"));
         Assert.Equal(start - 12f * (3 * 3.2f + 12.5f), EnemyHealth, 3);
+
+        // A missed aerial opener blocks attacking, and the blocked primary fires no orbs.
+        Mana.ToBase();
+        Run("run 0.3 jump", "run 0.3 skill2", "run 0.1 skill1", "run 1.0");
+        Mana.ToWisdom(host.Model, host.Animator);
+        start = EnemyHealth;
+        Assert.Contains("anim=[]", Run("run 0.1 skill1", "run 0.9"));
+        Assert.Equal(start, EnemyHealth);
     }
 
     [Fact]
@@ -163,6 +171,13 @@ public class SoraTests
         Assert.True(host.Body.transform.position.z > 10f);
         Mana.ToMaster(host.Model, host.Animator);
         Assert.Contains("anim=[]", host.Run("run 0.4 move:0,1 skill2"));
+
+        // Released stick: the dash still starts at full speed along the facing.
+        Mana.ToBase();
+        host.Run("run 0.3 move:0,1");
+        float z = host.Body.transform.position.z;
+        Assert.Contains("anim=[Body:QuickRun]", host.Run("run 0.4 skill2"));
+        Assert.True(host.Body.transform.position.z > z + 10f);
     }
 
     [Fact]
@@ -191,6 +206,10 @@ public class SoraTests
         Assert.Contains("Weapon=Idle", host.Run("run 0.1 action:18"));
         Assert.Equal("AttackCommand", Skills.primary.skillName);
         Assert.Contains("Override:Ground1", host.Run("run 0.1 skill1"));
+
+        // A body with no player controller keeps the menu open instead of failing.
+        host.Get<CharacterBody>().master = new GameObject("AIMaster").AddComponent<CharacterMaster>();
+        Assert.Contains("Weapon=MagicMenu", Run("run 1.0", "run 0.1 skill3", "run 0.1 action:18"));
     }
 
     [Fact]

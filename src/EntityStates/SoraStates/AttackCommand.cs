@@ -680,7 +680,7 @@ namespace EntityStates.SoraStates
                                     // The sphere object is moved onto the character every tick in
                                     // FixedUpdate and destroyed after 4 s, before the 5 s move
                                     // ends.
-                                    this.DisasterManet = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Projectiles/GravSphere"), base.transform.position + Vector3.up * 0.65f, Quaternion.Euler(base.characterDirection.forward));
+                                    this.DisasterManet = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Projectiles/GravSphere"), base.transform.position + Vector3.up * 0.65f, Util.QuaternionSafeLookRotation(base.characterDirection.forward));
                                     Object.Destroy(this.DisasterManet, 4f);
 
 
@@ -717,7 +717,7 @@ namespace EntityStates.SoraStates
         }
         public GameObject EffectCreate(GameObject Obj, float Duration)
         {
-            GameObject Gobj = Object.Instantiate(Obj, base.transform.position, Quaternion.Euler(base.characterDirection.forward));
+            GameObject Gobj = Object.Instantiate(Obj, base.transform.position, Util.QuaternionSafeLookRotation(base.characterDirection.forward));
             Object.Destroy(Gobj, Duration);
             return Gobj;
         }
@@ -1002,7 +1002,8 @@ namespace EntityStates.SoraStates
 
             else
             {
-                if (base.fixedAge <= this.duration)
+                // Like the sphere slots, no orb fires when attacking was blocked on entry.
+                if (base.fixedAge <= this.duration && this.hasSwung)
                 {
                     if (!isFinisher)
                     {

@@ -365,7 +365,7 @@ namespace EntityStates.SoraStates {
                 // Each hit fires once, on the first tick at or after its timer, so several can
                 // fire in the same tick.
                 if (!fired1 && base.fixedAge >= timer1) {
-                    obj = UnityEngine.Object.Instantiate<GameObject>(SoraKH2.Assets.FireEffect, base.transform.position, Quaternion.Euler(base.characterDirection.forward));
+                    obj = UnityEngine.Object.Instantiate<GameObject>(SoraKH2.Assets.FireEffect, base.transform.position, Util.QuaternionSafeLookRotation(base.characterDirection.forward));
                     UnityEngine.Object.Destroy(obj, 1f);
 
                     AkSoundEngine.PostEvent(209149842U, base.characterBody.gameObject); //PlaySound

@@ -188,7 +188,8 @@ namespace EntityStates.SoraStates
 			base.characterMotor.velocity.y = 0;
 			base.characterMotor.velocity.x = Mathf.Clamp(base.characterMotor.velocity.x, -1, 1);
 			base.characterMotor.velocity.z = Mathf.Clamp(base.characterMotor.velocity.z, -1, 1);
-			if (base.fixedAge >= shootDelay && !hasShot)
+			// Only the authority settled the aim and damage, so only it shoots.
+			if (base.isAuthority && base.fixedAge >= shootDelay && !hasShot)
 			{
 				Shoot();
 			}
@@ -613,9 +614,9 @@ namespace EntityStates.SoraStates
 				duration = 1.5f;
 				PlayAnimation("FullBody, Override", "MagicReflect", "Fire.playbackRate", duration);
 				AkSoundEngine.PostEvent(3516126789u, base.characterBody.gameObject);
-				base.characterBody.AddTimedBuff(BuffIndex.ArmorBoost, duration - lag);
 				delay = 0.1f;
 				lag = 0.3f;
+				base.characterBody.AddTimedBuff(BuffIndex.ArmorBoost, duration - lag);
 				casting = true;
 			}
 			else
@@ -630,7 +631,7 @@ namespace EntityStates.SoraStates
 			base.FixedUpdate();
 			if (casting && this.fixedAge >= delay && !shield)
 			{
-				obj = UnityEngine.Object.Instantiate<GameObject>(Assets.ReflectEffect, base.transform.position, Quaternion.Euler(characterDirection.forward));
+				obj = UnityEngine.Object.Instantiate<GameObject>(Assets.ReflectEffect, base.transform.position, Util.QuaternionSafeLookRotation(characterDirection.forward));
 				// The shield effect lives 1.5 - (0.1 + 0.3) = 1.1 s, matching the window between
 				// raising and dropping the shield.
 				UnityEngine.Object.Destroy(obj, duration - (delay + lag));
@@ -650,7 +651,7 @@ namespace EntityStates.SoraStates
 				float Damage = handler.Reflect;
 				if (Damage > 0)
 				{
-					obj2 = UnityEngine.Object.Instantiate<GameObject>(Assets.ReflectBurst, base.transform.position, Quaternion.Euler(characterDirection.forward));
+					obj2 = UnityEngine.Object.Instantiate<GameObject>(Assets.ReflectBurst, base.transform.position, Util.QuaternionSafeLookRotation(characterDirection.forward));
 					UnityEngine.Object.Destroy(obj2, 1f);
 					AkSoundEngine.PostEvent(2264314142u, base.characterBody.gameObject);
 					// Burst damage is three times the absorbed amount, not scaled by the damage
@@ -742,7 +743,7 @@ namespace EntityStates.SoraStates
 				AkSoundEngine.PostEvent(2409669269u, base.characterBody.gameObject);
 				AkSoundEngine.PostEvent(3361665728u, base.characterBody.gameObject);
 				started = true;
-				obj = UnityEngine.Object.Instantiate<GameObject>(Assets.DriveExplosion1, base.transform.position, Quaternion.Euler(characterDirection.forward));
+				obj = UnityEngine.Object.Instantiate<GameObject>(Assets.DriveExplosion1, base.transform.position, Util.QuaternionSafeLookRotation(characterDirection.forward));
 				UnityEngine.Object.Destroy(obj, 1f);
 				// Armor and cloak last exactly the change delay, covering the hero until the form
 				// switch.

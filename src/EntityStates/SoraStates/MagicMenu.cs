@@ -35,9 +35,10 @@ namespace EntityStates.SoraStates {
                 base.FixedUpdate();
             }
 
-            // Closes the menu on a Rewired action press; assumes a player-controlled master with a
-            // network user.
-            if (characterBody.master.playerCharacterMasterController.networkUser.inputPlayer.GetButtonDown(18)) {
+            // Closes the menu on a Rewired action press of the local player with authority; a body
+            // with no player controller has no such button.
+            PlayerCharacterMasterController playerController = characterBody.master ? characterBody.master.playerCharacterMasterController : null;
+            if (base.isAuthority && playerController && playerController.networkUser.inputPlayer.GetButtonDown(18)) {
                 outer.SetNextStateToMain();
             }
         }

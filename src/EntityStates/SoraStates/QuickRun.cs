@@ -30,8 +30,9 @@ namespace EntityStates.SoraStates {
                     forwardDirection = ((base.inputBank.moveVector == Vector3.zero) ? base.characterDirection.forward : base.inputBank.moveVector).normalized; //moving or not moving?
                 }
 
-                // rollSpeed is still zero here, so this sets velocity to zero and previousPosition
-                // ends up at the current position.
+                // Starts the dash at full speed, so previousPosition lies one velocity step behind
+                // along forwardDirection.
+                RecalculateRunSpeed();
                 base.characterMotor.velocity = forwardDirection * rollSpeed;
                 // Facing is locked to the starting direction for the whole dash.
                 initialRotation = forwardDirection;
