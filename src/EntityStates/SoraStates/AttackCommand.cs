@@ -122,11 +122,11 @@ namespace EntityStates.SoraStates
         /// Set from the animator's "isGrounded" flag in OnEnter. False selects the aerial version
         /// of each move.
         /// </summary>
-        private bool bool2;
+        private bool isGrounded;
         
         private HurtBox lockOn;
         private GameObject CurrentParticle = null;
-        private GameObject DisasterManet = null;
+        private GameObject DisasterMagnet = null;
         private Vector3 forwardDirection;
         private Vector3 initialRotation;
 
@@ -220,8 +220,7 @@ namespace EntityStates.SoraStates
             this.ASCM = 1f * this.attackSpeedStat;
             this.earlyExitDuration = AttackCommand.baseEarlyExitDuration;
             this.animator = base.GetModelAnimator();
-            bool x = this.animator.GetBool("isMoving");
-            this.bool2 = this.animator.GetBool("isGrounded");
+            this.isGrounded = this.animator.GetBool("isGrounded");
             this.hasHit = false;
             this.duration = 1f;
             this.isExplosion = false;
@@ -273,7 +272,7 @@ namespace EntityStates.SoraStates
                                 // On the aerial opener, hasHit stays false unless a sphere
                                 // connects. That decides both whether the combo can continue and
                                 // the canAttack value written in OnExit.
-                                if (!bool2)
+                                if (!isGrounded)
                                 {
                                     duration = 1f;
                                     base.PlayAnimation("FullBody, Override", "Air1", "GroundAttack.playbackRate", duration);
@@ -301,7 +300,7 @@ namespace EntityStates.SoraStates
 
 
                             case ComboState.Combo2:
-                                if (!bool2)
+                                if (!isGrounded)
                                 {
                                     duration = 1f;
                                     base.PlayAnimation("FullBody, Override", "Air2", "GroundAttack.playbackRate", duration);
@@ -326,7 +325,7 @@ namespace EntityStates.SoraStates
                                 break;
 
                             case ComboState.Combo3:
-                                if (!bool2)
+                                if (!isGrounded)
                                 {
                                     duration = 1.3f;
                                     base.PlayAnimation("FullBody, Override", "Air3", "GroundAttack.playbackRate", duration);
@@ -362,7 +361,7 @@ namespace EntityStates.SoraStates
                                 // then runs its full duration and returns to main.
                                 isFinisher = true;
 
-                                if (!bool2)
+                                if (!isGrounded)
                                 {
                                     duration = 1.9f;
                                     base.PlayAnimation("FullBody, Override", "AerialFinish", "GroundAttack.playbackRate", duration);
@@ -397,8 +396,8 @@ namespace EntityStates.SoraStates
                                     // of following its facing.
                                     this.isExplosion = true;
 
-                                    // Both speed coefficients are negative, so the horizontal push
-                                    // factor d works out to 0. From 0.6 to 0.8 s only the vertical
+                                    // Both speed coefficients are negative, so the horizontal
+                                    // forwardSpeed works out to 0. From 0.6 to 0.8 s only the vertical
                                     // floor in FixedUpdate applies.
                                     MoveSetup(0.6f, 0.8f, -0.5f, -0.5f);
 
@@ -420,7 +419,7 @@ namespace EntityStates.SoraStates
 
                             default:
                                 this.comboState = ComboState.Combo1;
-                                if (!bool2)
+                                if (!isGrounded)
                                 {
                                     duration = 1f;
                                     base.PlayAnimation("FullBody, Override", "ValourAir1", "GroundAttack.playbackRate", duration);
@@ -448,7 +447,7 @@ namespace EntityStates.SoraStates
                                 break;
 
                             case ComboState.Combo2:
-                                if (!bool2)
+                                if (!isGrounded)
                                 {
                                     duration = 1f;
                                     base.PlayAnimation("FullBody, Override", "ValourAir2", "GroundAttack.playbackRate", duration);
@@ -476,7 +475,7 @@ namespace EntityStates.SoraStates
                                 break;
 
                             case ComboState.Combo3:
-                                if (!bool2)
+                                if (!isGrounded)
                                 {
                                     duration = 1f;
                                     base.PlayAnimation("FullBody, Override", "ValourAirFinish", "GroundAttack.playbackRate", duration);
@@ -507,7 +506,7 @@ namespace EntityStates.SoraStates
                             // FixedUpdate), skipping the earlier steps.
                             case ComboState.Combo4:
                                 isFinisher = true;
-                                if (!bool2)
+                                if (!isGrounded)
                                 {
                                     duration = 1f;
                                     base.PlayAnimation("FullBody, Override", "ValourAirFinish", "GroundAttack.playbackRate", duration);
@@ -559,7 +558,7 @@ namespace EntityStates.SoraStates
 
                         // WisdomForm uses no hit spheres. Damage comes from homing orbs fired in
                         // FixedUpdate, and the slots keep their unreachable timer of 15.
-                        if (bool2)
+                        if (isGrounded)
                         {
                             switch (this.comboState)
                             {
@@ -610,7 +609,7 @@ namespace EntityStates.SoraStates
                                 this.comboState = ComboState.Combo1;
                                 
                                     // MasterForm ignores the grounded flag for which move plays.
-                                    // bool2 still decides the vertical floor during movement.
+                                    // isGrounded still decides the vertical floor during movement.
                                     duration = 1.3f;
                                     base.PlayAnimation("FullBody, Override", "MasterAir1", "GroundAttack.playbackRate", duration);
                                     AkSoundEngine.PostEvent(4078968427, base.characterBody.gameObject);
@@ -680,8 +679,8 @@ namespace EntityStates.SoraStates
                                     // The sphere object is moved onto the character every tick in
                                     // FixedUpdate and destroyed after 4 s, before the 5 s move
                                     // ends.
-                                    this.DisasterManet = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Projectiles/GravSphere"), base.transform.position + Vector3.up * 0.65f, Util.QuaternionSafeLookRotation(base.characterDirection.forward));
-                                    Object.Destroy(this.DisasterManet, 4f);
+                                    this.DisasterMagnet = UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Projectiles/GravSphere"), base.transform.position + Vector3.up * 0.65f, Util.QuaternionSafeLookRotation(base.characterDirection.forward));
+                                    Object.Destroy(this.DisasterMagnet, 4f);
 
 
 
@@ -822,42 +821,38 @@ namespace EntityStates.SoraStates
         /// </summary>
         public void SphereAttack(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float DriveRecovery, float ManaRecovery)
         {
-            List<HurtBoxGroup> list = new List<HurtBoxGroup>();
+            List<HurtBoxGroup> alreadyHit = new List<HurtBoxGroup>();
             Vector3 position = this.characterMotor.transform.position + Vector3.up * 0.8f + base.characterDirection.forward * distance;
-            float radius2 = radius;
-            Collider[] array = Physics.OverlapSphere(position, radius2, LayerIndex.entityPrecise.mask);
-            Collider[] array2 = array;
-            foreach (Collider collider in array2)
+            Collider[] colliders = Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask);
+            foreach (Collider collider in colliders)
             {
-                HurtBox component = collider.GetComponentInChildren<HurtBox>();
+                HurtBox hurtBox = collider.GetComponentInChildren<HurtBox>();
                 // Colliders of one entity share a hurtBoxGroup, so this check keeps multi-collider
                 // targets from being hit once per collider.
-                if (list.Where((HurtBoxGroup x) => x == component.hurtBoxGroup).Count() <= 0 && !(component.GetComponent<HurtBox>().teamIndex == base.teamComponent.teamIndex))
+                if (alreadyHit.Where(x => x == hurtBox.hurtBoxGroup).Count() <= 0 && hurtBox.GetComponent<HurtBox>().teamIndex != base.teamComponent.teamIndex)
                 {
-                    list.Add(component.hurtBoxGroup);
+                    alreadyHit.Add(hurtBox.hurtBoxGroup);
                     DamageInfo damageInfo = new DamageInfo();
                     // Damage is damageStat × coefficient × ASCM. For example, 12 × 2.5 × 1.2 = 36.
                     damageInfo.damage = this.damageStat * DamageCoefficient * ASCM;
                     damageInfo.attacker = base.gameObject;
                     damageInfo.procCoefficient = ProcCoefficient;
-                    damageInfo.position = component.transform.position;
+                    damageInfo.position = hurtBox.transform.position;
                     damageInfo.crit = base.RollCrit();
                     damageInfo.damageType = DamageType.Stun1s;
-                    HealthComponent healthComponent = component.healthComponent;
+                    HealthComponent healthComponent = hurtBox.healthComponent;
                     healthComponent.TakeDamage(damageInfo);
-                    int num = 0;
+                    int pass = 0;
                     // Rounds ASCM to the nearest whole number for on-hit passes. An ASCM of 1.4
                     // gives 1 pass, and 1.5 gives 2.
-                    int num2 = Mathf.FloorToInt(ASCM + 0.5f);
-                    while (num < num2)
+                    int passes = Mathf.FloorToInt(ASCM + 0.5f);
+                    while (pass < passes)
                     {
                         GlobalEventManager.instance.OnHitEnemy(damageInfo, healthComponent.gameObject);
                         GlobalEventManager.instance.OnHitAll(damageInfo, healthComponent.gameObject);
-                        num++;
+                        pass++;
                     }
-                    AkSoundEngine.PostEvent(hitSound, component.gameObject);
-                    component = null;
-                    damageInfo = null;
+                    AkSoundEngine.PostEvent(hitSound, hurtBox.gameObject);
                     // Any connection marks the move as hit, which allows chaining and keeps
                     // canAttack true after exit.
                     hasHit = true;
@@ -885,11 +880,10 @@ namespace EntityStates.SoraStates
             genericDamageOrb.teamIndex = TeamComponent.GetObjectTeam(base.gameObject);
             genericDamageOrb.attacker = base.gameObject;
             genericDamageOrb.procCoefficient = 1f;
-            HurtBox hurtBox = this.lockOn;
-            if (hurtBox)
+            if (this.lockOn)
             {
                 genericDamageOrb.origin = base.transform.position;
-                genericDamageOrb.target = hurtBox;
+                genericDamageOrb.target = this.lockOn;
                 OrbManager.instance.AddOrb(genericDamageOrb);
             }
         }
@@ -1098,39 +1092,39 @@ namespace EntityStates.SoraStates
             // the motor or direction component is missing.
             if (base.fixedAge >= this.MoveStartTime && base.fixedAge <= this.MoveStopTime && base.characterMotor && base.characterDirection)
             {
-                if (!bool2)
+                if (!isGrounded)
                 {
                     this.RecalculateMoveSpeed();
-                    Vector3 vector = forwardDirection * this.MoveSpeed;
-                    float y = vector.y;
-                    vector.y = 0;
+                    Vector3 velocity = forwardDirection * this.MoveSpeed;
+                    float verticalSpeed = velocity.y;
+                    velocity.y = 0;
                     // Only the positive push along the facing is kept, so negative speed
                     // coefficients yield no horizontal motion.
-                    float d = Mathf.Max(Vector3.Dot(vector, forwardDirection), 0f);
-                    vector = forwardDirection * d;
+                    float forwardSpeed = Mathf.Max(Vector3.Dot(velocity, forwardDirection), 0f);
+                    velocity = forwardDirection * forwardSpeed;
                     // In the air, vertical speed is at least 1, which keeps the character up
                     // during aerial moves.
-                    vector.y += Mathf.Max(y, 1f);
-                    base.characterMotor.velocity = vector;
+                    velocity.y += Mathf.Max(verticalSpeed, 1f);
+                    base.characterMotor.velocity = velocity;
                 }
                 else
                 {
                     this.RecalculateMoveSpeed();
-                    Vector3 vector = forwardDirection * this.MoveSpeed;
-                    float y = vector.y;
-                    vector.y = 0;
-                    float d = Mathf.Max(Vector3.Dot(vector, forwardDirection), 0f);
-                    vector = forwardDirection * d;
+                    Vector3 velocity = forwardDirection * this.MoveSpeed;
+                    float verticalSpeed = velocity.y;
+                    velocity.y = 0;
+                    float forwardSpeed = Mathf.Max(Vector3.Dot(velocity, forwardDirection), 0f);
+                    velocity = forwardDirection * forwardSpeed;
                     // On the ground, vertical speed is at least -0.5.
-                    vector.y += Mathf.Max(y, -0.5f);
-                    base.characterMotor.velocity = vector;
+                    velocity.y += Mathf.Max(verticalSpeed, -0.5f);
+                    base.characterMotor.velocity = velocity;
                 }
             }
 
 
-            if (DisasterManet)
+            if (DisasterMagnet)
             {
-                DisasterManet.transform.position = base.transform.position + Vector3.up * 0.65f;
+                DisasterMagnet.transform.position = base.transform.position + Vector3.up * 0.65f;
             }
 
             // When a spawned effect is destroyed, Unity's null check makes CurrentParticle compare
