@@ -13,7 +13,7 @@ namespace EntityStates.SoraStates {
         public float finalSpeedCoefficient = 3f;
         private ManaHandler manaHandler;
         private bool canDodge;
-        private float rollSpeed;
+        private float dodgeSpeed;
         private Vector3 forwardDirection;
         private Vector3 previousPosition;
 
@@ -34,10 +34,10 @@ namespace EntityStates.SoraStates {
                     forwardDirection = ((base.inputBank.moveVector == Vector3.zero) ? base.characterDirection.forward : base.inputBank.moveVector).normalized; //moving or not moving?
                 }
                 
-                Vector3 rhs = characterMotor ? characterMotor.velocity : Vector3.zero; //save velocity upon state start
+                Vector3 entryVelocity = characterMotor ? characterMotor.velocity : Vector3.zero; //save velocity upon state start
                 // Backs one velocity step off the current position so the first tick's
                 // displacement direction equals the entry velocity.
-                previousPosition = transform.position - rhs; //gives previous location
+                previousPosition = transform.position - entryVelocity; //gives previous location
 
             } else {
                 this.duration = 0f;
@@ -47,29 +47,29 @@ namespace EntityStates.SoraStates {
         private void RecalculateDodgeSpeed() {
             // Both coefficients default to 3, so the speed stays 7 * 3 = 21 for the whole dodge
             // unless the fields are changed.
-            rollSpeed = 7f * Mathf.Lerp(initialSpeedCoefficient, finalSpeedCoefficient, fixedAge / duration);
+            dodgeSpeed = 7f * Mathf.Lerp(initialSpeedCoefficient, finalSpeedCoefficient, fixedAge / duration);
         }
 
         public override void FixedUpdate() {
             base.FixedUpdate();
 
             if (canDodge) {
-                Vector3 vector3 = (transform.position - previousPosition).normalized; //location - previous location: shift in position
+                Vector3 shiftDirection = (transform.position - previousPosition).normalized; //location - previous location: shift in position
 
                 RecalculateDodgeSpeed();
-                Vector3 vector31 = vector3 * (rollSpeed); //applying shift as movement
+                Vector3 velocity = shiftDirection * (dodgeSpeed); //applying shift as movement
 
-                float vectoryStore = vector31.y; //velocity can't be 0 because of Gravity calculations
+                float verticalSpeed = velocity.y; //velocity can't be 0 because of Gravity calculations
                 // The vertical part is forced to 11 before the dot product, so lift from the
                 // displacement feeds into the forward cap.
-                vector31.y = 11f;
-                float speedCap = Mathf.Max(Vector3.Dot(vector31, forwardDirection), 0f);
-                vector31 = forwardDirection * speedCap; //movement based on input direction
+                velocity.y = 11f;
+                float speedCap = Mathf.Max(Vector3.Dot(velocity, forwardDirection), 0f);
+                velocity = forwardDirection * speedCap; //movement based on input direction
                 // Upward speed is at least 11, which keeps the character rising for the dodge even
                 // when falling.
-                vector31.y += Mathf.Max(vectoryStore, 11f);
+                velocity.y += Mathf.Max(verticalSpeed, 11f);
 
-                base.characterMotor.velocity = vector31; //sets velocity to the calculations
+                base.characterMotor.velocity = velocity; //sets velocity to the calculations
             }
 
             // The authority exits on timeout; a dodge that was not allowed exits at once on every

@@ -13,7 +13,7 @@ namespace EntityStates.SoraStates {
         public float finalSpeedCoefficient = 4f;
         private ManaHandler manaHandler;
         private bool canRun;
-        private float rollSpeed;
+        private float runSpeed;
         private Vector3 forwardDirection;
         private Vector3 previousPosition;
         private Vector3 initialRotation;
@@ -33,12 +33,12 @@ namespace EntityStates.SoraStates {
                 // Starts the dash at full speed, so previousPosition lies one velocity step behind
                 // along forwardDirection.
                 RecalculateRunSpeed();
-                base.characterMotor.velocity = forwardDirection * rollSpeed;
+                base.characterMotor.velocity = forwardDirection * runSpeed;
                 // Facing is locked to the starting direction for the whole dash.
                 initialRotation = forwardDirection;
 
-                Vector3 rhs = characterMotor ? characterMotor.velocity : Vector3.zero; //save velocity upon state start
-                previousPosition = transform.position - rhs; //gives previous location
+                Vector3 entryVelocity = characterMotor ? characterMotor.velocity : Vector3.zero; //save velocity upon state start
+                previousPosition = transform.position - entryVelocity; //gives previous location
 
                 // The flag is consumed at entry, so a dash cannot chain until something sets it
                 // again.
@@ -51,7 +51,7 @@ namespace EntityStates.SoraStates {
         private void RecalculateRunSpeed() {
             // Non-sprinting adds the sprint multiplier so the dash speed is the same either way;
             // e.g. speed 7, multiplier 1.45, coefficient 4 gives about 40.6.
-            rollSpeed =
+            runSpeed =
                 (base.characterBody.isSprinting
                     ? base.characterBody.moveSpeed
                     : (base.characterBody.moveSpeed * base.characterBody.sprintingSpeedMultiplier))
@@ -62,18 +62,18 @@ namespace EntityStates.SoraStates {
             base.FixedUpdate();
             if (canRun) {
                 RecalculateRunSpeed();
-                Vector3 vector3 = (transform.position - previousPosition).normalized; //location - previous location: shift in position
-                Vector3 vector31 = vector3 * (rollSpeed); //applying shift as movement
+                Vector3 shiftDirection = (transform.position - previousPosition).normalized; //location - previous location: shift in position
+                Vector3 velocity = shiftDirection * (runSpeed); //applying shift as movement
 
-                float vectoryStore = vector31.y; //velocity can't be 0 because of Gravity calculations
+                float verticalSpeed = velocity.y; //velocity can't be 0 because of Gravity calculations
                 // Unlike the dodge, vertical is zeroed and only upward motion kept, so the dash
                 // never pushes downward.
-                vector31.y = 0f;
-                float speedCap = Mathf.Max(Vector3.Dot(vector31, forwardDirection), 0f);
-                vector31 = forwardDirection * speedCap; //movement based on input direction
-                vector31.y += Mathf.Max(vectoryStore, 0f);
+                velocity.y = 0f;
+                float speedCap = Mathf.Max(Vector3.Dot(velocity, forwardDirection), 0f);
+                velocity = forwardDirection * speedCap; //movement based on input direction
+                velocity.y += Mathf.Max(verticalSpeed, 0f);
 
-                base.characterMotor.velocity = vector31; //sets velocity to the calculations
+                base.characterMotor.velocity = velocity; //sets velocity to the calculations
 
                 base.characterDirection.moveVector = initialRotation;
             }
