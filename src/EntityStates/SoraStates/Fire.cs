@@ -1,4 +1,3 @@
-using System;
 using RoR2;
 using UnityEngine;
 using System.Linq;
@@ -28,7 +27,7 @@ namespace EntityStates.SoraStates {
         private float ASCM;
         private Vector3 initialForwardDirection;
         public ComboState comboState;
-        private GameObject obj;
+        private GameObject spawnedFireEffect;
         private HurtBox lockOn;
         public static float cost = 10f;
 
@@ -283,8 +282,8 @@ namespace EntityStates.SoraStates {
 
             // Keeps the fire effect on the character until it is destroyed one second after
             // spawning.
-            if (obj != null) {
-                obj.transform.position = base.transform.position;
+            if (spawnedFireEffect != null) {
+                spawnedFireEffect.transform.position = base.transform.position;
             }
 
             switch (manaHandler.currentForm) {
@@ -295,29 +294,29 @@ namespace EntityStates.SoraStates {
                     RecalculateMoveSpeed();
 
                     //movespeed increase
-                    Vector3 rhs = forwardDirection * MoveSpeed;
-                    float vectoryStore = rhs.y;
-                    rhs.y = 0f;
-                    float speedCap = Mathf.Max(Vector3.Dot(rhs, forwardDirection), 0f);
-                    rhs = forwardDirection * speedCap;
+                    Vector3 velocity = forwardDirection * MoveSpeed;
+                    float verticalSpeed = velocity.y;
+                    velocity.y = 0f;
+                    float speedCap = Mathf.Max(Vector3.Dot(velocity, forwardDirection), 0f);
+                    velocity = forwardDirection * speedCap;
                     // Vertical speed is at least 3, giving a slight lift while moving.
-                    rhs.y = Mathf.Max(vectoryStore, 3f);
+                    velocity.y = Mathf.Max(verticalSpeed, 3f);
 
-                    base.characterMotor.velocity = rhs;
+                    base.characterMotor.velocity = velocity;
                 }
                 break;
             case ManaHandler.Formchange.MasterForm:
                 if (base.fixedAge >= MoveStartTime && base.fixedAge <= MoveStopTime && base.characterMotor && base.characterDirection) { //move in stuff here
                     RecalculateMoveSpeed();
 
-                    Vector3 rhs = forwardDirection * MoveSpeed;
-                    float vectoryStore = rhs.y;
-                    rhs.y = 0f;
-                    float speedCap = Mathf.Max(Vector3.Dot(rhs, forwardDirection), 0f);
-                    rhs = forwardDirection * speedCap;
-                    rhs.y = Mathf.Max(vectoryStore, 3f);
+                    Vector3 velocity = forwardDirection * MoveSpeed;
+                    float verticalSpeed = velocity.y;
+                    velocity.y = 0f;
+                    float speedCap = Mathf.Max(Vector3.Dot(velocity, forwardDirection), 0f);
+                    velocity = forwardDirection * speedCap;
+                    velocity.y = Mathf.Max(verticalSpeed, 3f);
 
-                    base.characterMotor.velocity = rhs;
+                    base.characterMotor.velocity = velocity;
                 }
                 break;
             default:
@@ -334,24 +333,21 @@ namespace EntityStates.SoraStates {
             if (base.isAuthority && base.fixedAge >= duration - earlyExitDuration) { //canceling into the next attack
                 if (base.inputBank.skill1.down && comboState != ComboState.Combo3) {
                     Fire fire = new Fire();
-                    Type enumType = typeof(ComboState);
                     // The next step is taken by integer value, so the other spell types need
                     // matching step order.
-                    fire.comboState = (ComboState)Enum.ToObject(enumType, comboState + 1);
+                    fire.comboState = comboState + 1;
                     outer.SetNextState(fire);
                     return;
                 }
                 if (base.inputBank.skill2.down && comboState != ComboState.Combo3) { //skipping to other strand
                     Blizzard blizzard = new Blizzard();
-                    Type enumType = typeof(ComboState);
-                    blizzard.comboState = (Blizzard.ComboState)Enum.ToObject(enumType, comboState + 1);
+                    blizzard.comboState = (Blizzard.ComboState)(comboState + 1);
                     outer.SetNextState(blizzard);
                     return;
                 }
                 if (base.inputBank.skill3.down && comboState != ComboState.Combo3) { //skipping to other strand
                     Thunder thunder = new Thunder();
-                    Type enumType = typeof(ComboState);
-                    thunder.comboState = (Thunder.ComboState)Enum.ToObject(enumType, comboState + 1);
+                    thunder.comboState = (Thunder.ComboState)(comboState + 1);
                     outer.SetNextState(thunder);
                     return;
                 }
@@ -365,8 +361,8 @@ namespace EntityStates.SoraStates {
                 // Each hit fires once, on the first tick at or after its timer, so several can
                 // fire in the same tick.
                 if (!fired1 && base.fixedAge >= timer1) {
-                    obj = UnityEngine.Object.Instantiate<GameObject>(SoraKH2.Assets.FireEffect, base.transform.position, Util.QuaternionSafeLookRotation(base.characterDirection.forward));
-                    UnityEngine.Object.Destroy(obj, 1f);
+                    spawnedFireEffect = UnityEngine.Object.Instantiate<GameObject>(SoraKH2.Assets.FireEffect, base.transform.position, Util.QuaternionSafeLookRotation(base.characterDirection.forward));
+                    UnityEngine.Object.Destroy(spawnedFireEffect, 1f);
 
                     AkSoundEngine.PostEvent(209149842U, base.characterBody.gameObject); //PlaySound
                     SphereAttack(radiu1, dista1, damge1, procc1, DRrec1);
@@ -424,8 +420,7 @@ namespace EntityStates.SoraStates {
             // Centre sits 0.8 up and distance ahead along facing; all current calls pass 0, so it
             // is centred on the body.
             Vector3 position = base.characterMotor.transform.position + Vector3.up * 0.8f + base.characterDirection.forward * distance;
-            float radius2 = radius;
-            Collider[] colliders = Physics.OverlapSphere(position, radius2, LayerIndex.entityPrecise.mask);
+            Collider[] colliders = Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask);
             foreach (Collider collider in colliders) {
                 HurtBox hurtbox = collider.GetComponentInChildren<HurtBox>();
                 // A target with several colliders takes at most one hit per sphere.
@@ -448,8 +443,6 @@ namespace EntityStates.SoraStates {
                         GlobalEventManager.instance.OnHitEnemy(damageinfo, healthComponent.gameObject);
                         GlobalEventManager.instance.OnHitAll(damageinfo, healthComponent.gameObject);
 
-                        hurtbox = null;
-                        damageinfo = null;
                         // Drive grows once per damaged target, so more enemies inside the sphere
                         // give more drive.
                         manaHandler.GainDrive(DriveRecovery, 0f);
