@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using RoR2;
@@ -24,7 +23,7 @@ namespace EntityStates.SoraStates
 		public float shootDelay;
 		private float duration;
 		private HurtBox lockOn;
-		private Vector3 AimDireciton;
+		private Vector3 AimDirection;
 		private bool hasShot = false;
 		private bool grounded;
 		public ComboState comboState = ComboState.Combo1;
@@ -50,7 +49,7 @@ namespace EntityStates.SoraStates
 				{
 				// Remembers whether a target existed at cast time, so aiming follows the lock-on
 				// only if the cast started with one.
-				if ((bool)lockOn)
+				if (lockOn)
 					HasLockOn = true;
 				else
 					HasLockOn = false;
@@ -178,7 +177,7 @@ namespace EntityStates.SoraStates
 		public void Shoot()
 		{
 			hasShot = true;
-			ProjectileManager.instance.FireProjectile(SoraKH2.SoraKH2.BlizzardProjectile, base.transform.position, Util.QuaternionSafeLookRotation(AimDireciton), base.gameObject, this.damageCoefficient * this.damageStat, 0f, Util.CheckRoll(this.critStat, base.characterBody.master));
+			ProjectileManager.instance.FireProjectile(SoraKH2.SoraKH2.BlizzardProjectile, base.transform.position, Util.QuaternionSafeLookRotation(AimDirection), base.gameObject, this.damageCoefficient * this.damageStat, 0f, Util.CheckRoll(this.critStat, base.characterBody.master));
 		}
 		public override void FixedUpdate()
 		{
@@ -199,24 +198,24 @@ namespace EntityStates.SoraStates
 			{
 				// A Combo3 cast is the finisher and cannot chain. The step number is carried
 				// across spell types as an int, so Combo1 leads to Combo2 and then Combo3.
-				if (base.inputBank.skill1.down && !(comboState == ComboState.Combo3))
+				if (base.inputBank.skill1.down && comboState != ComboState.Combo3)
 				{
 					Fire fire = new Fire();
-					fire.comboState = (Fire.ComboState)Enum.ToObject(typeof(Fire.ComboState), (int)comboState + 1);
+					fire.comboState = (Fire.ComboState)(comboState + 1);
 					outer.SetNextState(fire);
 					return;
 				}
-				if (base.inputBank.skill2.down && !(comboState == ComboState.Combo3))
+				if (base.inputBank.skill2.down && comboState != ComboState.Combo3)
 				{
 					Blizzard blizzard = new Blizzard();
-					blizzard.comboState = (Blizzard.ComboState)Enum.ToObject(typeof(Fire.ComboState), (int)comboState + 1);
+					blizzard.comboState = comboState + 1;
 					outer.SetNextState(blizzard);
 					return;
 				}
-				if (base.inputBank.skill3.down && !(comboState == ComboState.Combo3))
+				if (base.inputBank.skill3.down && comboState != ComboState.Combo3)
 				{
 					Thunder thunder = new Thunder();
-					thunder.comboState = (Thunder.ComboState)Enum.ToObject(typeof(Fire.ComboState), (int)comboState + 1);
+					thunder.comboState = (Thunder.ComboState)(comboState + 1);
 					outer.SetNextState(thunder);
 					return;
 				}
@@ -229,12 +228,12 @@ namespace EntityStates.SoraStates
 			{
 				// Vertical aim is capped at ±5 units, which limits how steeply the shot tilts
 				// toward high or low targets. The body also turns to face the target.
-				AimDireciton = lockOn.transform.position - this.transform.position;
-				AimDireciton.y = Mathf.Clamp(AimDireciton.y, -5f, 5f);
-				this.characterDirection.moveVector = AimDireciton;
+				AimDirection = lockOn.transform.position - this.transform.position;
+				AimDirection.y = Mathf.Clamp(AimDirection.y, -5f, 5f);
+				this.characterDirection.moveVector = AimDirection;
 			}
 			else
-				AimDireciton = this.characterDirection.forward;
+				AimDirection = this.characterDirection.forward;
 		}
 		public override void OnExit()
 		{
@@ -284,7 +283,7 @@ namespace EntityStates.SoraStates
 			lockOn = GetComponent<MagicLockOn>().GetTrackingTarget();
 			// A lock-on target is required. Without one, no mana is spent and the else branch ends
 			// the state right away.
-			if ((bool)lockOn && base.isAuthority && manaHandler.manaState)
+			if (lockOn && base.isAuthority && manaHandler.manaState)
 			{
 				manaHandler.SpendMana(cost);
 				switch (manaHandler.currentForm)
@@ -406,7 +405,6 @@ namespace EntityStates.SoraStates
 		/// </summary>
 		public void Strike(float damageCoefficient)
 		{
-			OrbManager instance = OrbManager.instance;
 			LightningStrikeOrb lightningStrikeOrb = new LightningStrikeOrb();
 			lightningStrikeOrb.attacker = base.gameObject;
 			lightningStrikeOrb.damageColorIndex = DamageColorIndex.Default;
@@ -415,7 +413,7 @@ namespace EntityStates.SoraStates
 			lightningStrikeOrb.procChainMask = default(ProcChainMask);
 			lightningStrikeOrb.procCoefficient = 1f;
 			lightningStrikeOrb.target = lockOn;
-			instance.AddOrb(lightningStrikeOrb);
+			OrbManager.instance.AddOrb(lightningStrikeOrb);
 		}
 		public override void FixedUpdate()
 		{
@@ -437,24 +435,24 @@ namespace EntityStates.SoraStates
 			}
 			if (this.isAuthority && base.fixedAge >= this.duration - this.earlyExitDuration)
 			{
-				if (base.inputBank.skill1.down && !(comboState == ComboState.Combo3))
+				if (base.inputBank.skill1.down && comboState != ComboState.Combo3)
 				{
 					Fire fire = new Fire();
-					fire.comboState = (Fire.ComboState)Enum.ToObject(typeof(Fire.ComboState), (int)comboState + 1);
+					fire.comboState = (Fire.ComboState)(comboState + 1);
 					outer.SetNextState(fire);
 					return;
 				}
-				if (base.inputBank.skill2.down && !(comboState == ComboState.Combo3))
+				if (base.inputBank.skill2.down && comboState != ComboState.Combo3)
 				{
 					Blizzard blizzard = new Blizzard();
-					blizzard.comboState = (Blizzard.ComboState)Enum.ToObject(typeof(Fire.ComboState), (int)comboState + 1);
+					blizzard.comboState = (Blizzard.ComboState)(comboState + 1);
 					outer.SetNextState(blizzard);
 					return;
 				}
-				if (base.inputBank.skill3.down && !(comboState == ComboState.Combo3))
+				if (base.inputBank.skill3.down && comboState != ComboState.Combo3)
 				{
 					Thunder thunder = new Thunder();
-					thunder.comboState = (Thunder.ComboState)Enum.ToObject(typeof(Fire.ComboState), (int)comboState + 1);
+					thunder.comboState = comboState + 1;
 					outer.SetNextState(thunder);
 					return;
 				}
@@ -542,21 +540,21 @@ namespace EntityStates.SoraStates
 				if (base.inputBank.skill1.down)
 				{
 					Fire fire = new Fire();
-					fire.comboState = (Fire.ComboState)Enum.ToObject(typeof(Fire.ComboState), 2);
+					fire.comboState = Fire.ComboState.Combo3;
 					outer.SetNextState(fire);
 					return;
 				}
 				if (base.inputBank.skill2.down)
 				{
 					Blizzard blizzard = new Blizzard();
-					blizzard.comboState = (Blizzard.ComboState)Enum.ToObject(typeof(Fire.ComboState), 2);
+					blizzard.comboState = Blizzard.ComboState.Combo3;
 					outer.SetNextState(blizzard);
 					return;
 				}
 				if (base.inputBank.skill3.down)
 				{
 					Thunder thunder = new Thunder();
-					thunder.comboState = (Thunder.ComboState)Enum.ToObject(typeof(Fire.ComboState), 2);
+					thunder.comboState = Thunder.ComboState.Combo3;
 					outer.SetNextState(thunder);
 					return;
 				}
@@ -595,8 +593,8 @@ namespace EntityStates.SoraStates
 		private float duration;
 		private float delay;
 		private float lag;
-		private GameObject obj;
-		private GameObject obj2;
+		private GameObject shieldEffect;
+		private GameObject burstEffect;
 		private bool casting = false;
 		private bool shield = false;
 		private bool burst = false;
@@ -631,17 +629,17 @@ namespace EntityStates.SoraStates
 			base.FixedUpdate();
 			if (casting && this.fixedAge >= delay && !shield)
 			{
-				obj = UnityEngine.Object.Instantiate<GameObject>(Assets.ReflectEffect, base.transform.position, Util.QuaternionSafeLookRotation(characterDirection.forward));
+				shieldEffect = UnityEngine.Object.Instantiate<GameObject>(Assets.ReflectEffect, base.transform.position, Util.QuaternionSafeLookRotation(characterDirection.forward));
 				// The shield effect lives 1.5 - (0.1 + 0.3) = 1.1 s, matching the window between
 				// raising and dropping the shield.
-				UnityEngine.Object.Destroy(obj, duration - (delay + lag));
+				UnityEngine.Object.Destroy(shieldEffect, duration - (delay + lag));
 				AkSoundEngine.PostEvent(2210046329u, base.characterBody.gameObject);
 				handler.Reflecting = true;
 				shield = true;
 			}
-			if (obj)
+			if (shieldEffect)
 			{
-				obj.transform.position = this.transform.position;
+				shieldEffect.transform.position = this.transform.position;
 			}
 			// The burst check runs once per cast, guarded by burst. With nothing absorbed, no
 			// burst effect or damage happens.
@@ -651,8 +649,8 @@ namespace EntityStates.SoraStates
 				float Damage = handler.Reflect;
 				if (Damage > 0)
 				{
-					obj2 = UnityEngine.Object.Instantiate<GameObject>(Assets.ReflectBurst, base.transform.position, Util.QuaternionSafeLookRotation(characterDirection.forward));
-					UnityEngine.Object.Destroy(obj2, 1f);
+					burstEffect = UnityEngine.Object.Instantiate<GameObject>(Assets.ReflectBurst, base.transform.position, Util.QuaternionSafeLookRotation(characterDirection.forward));
+					UnityEngine.Object.Destroy(burstEffect, 1f);
 					AkSoundEngine.PostEvent(2264314142u, base.characterBody.gameObject);
 					// Burst damage is three times the absorbed amount, not scaled by the damage
 					// stat. Drive gained per enemy hit is 50 × absorbed / full health: absorbing
@@ -673,15 +671,14 @@ namespace EntityStates.SoraStates
 		/// </summary>
 		public void SphereAttack(float radius, float distance, float DamageCoefficient, float ProcCoefficient, float DriveRecovery)
 		{
-			List<HurtBoxGroup> list = new List<HurtBoxGroup>();
+			List<HurtBoxGroup> alreadyHit = new List<HurtBoxGroup>();
 			Vector3 position = this.characterMotor.transform.position + Vector3.up * 0.8f + this.characterDirection.forward * distance;
-			float radius2 = radius;
-			foreach (Collider collider in Physics.OverlapSphere(position, radius2, LayerIndex.entityPrecise.mask))
+			foreach (Collider collider in Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask))
 			{
 				HurtBox hurtbox = collider.GetComponentInChildren<HurtBox>();
-				if (list.Where((HurtBoxGroup x) => x == hurtbox.hurtBoxGroup).Count() <= 0 && !(hurtbox.GetComponent<HurtBox>().teamIndex == this.teamComponent.teamIndex))
+				if (alreadyHit.Where(x => x == hurtbox.hurtBoxGroup).Count() <= 0 && hurtbox.GetComponent<HurtBox>().teamIndex != this.teamComponent.teamIndex)
 				{
-					list.Add(hurtbox.hurtBoxGroup);
+					alreadyHit.Add(hurtbox.hurtBoxGroup);
 					DamageInfo damageInfo = new DamageInfo();
 					damageInfo.damage = 1f * DamageCoefficient;
 					damageInfo.attacker = base.gameObject;
@@ -693,8 +690,6 @@ namespace EntityStates.SoraStates
 					healthComponent.TakeDamage(damageInfo);
 					GlobalEventManager.instance.OnHitEnemy(damageInfo, healthComponent.gameObject);
 					GlobalEventManager.instance.OnHitAll(damageInfo, healthComponent.gameObject);
-					hurtbox = null;
-					damageInfo = null;
 					// Drive is granted inside the loop, so the recovery scales with the number of
 					// enemies hit.
 					manaHandler.GainDrive(DriveRecovery, 0);
@@ -730,7 +725,7 @@ namespace EntityStates.SoraStates
 		private bool started = false;
 		private bool hasExploded = false;
 		private ManaHandler manaHandler;
-		private GameObject obj;
+		private GameObject explosionEffect;
 		public override void OnEnter()
 		{
 			base.OnEnter();
@@ -743,8 +738,8 @@ namespace EntityStates.SoraStates
 				AkSoundEngine.PostEvent(2409669269u, base.characterBody.gameObject);
 				AkSoundEngine.PostEvent(3361665728u, base.characterBody.gameObject);
 				started = true;
-				obj = UnityEngine.Object.Instantiate<GameObject>(Assets.DriveExplosion1, base.transform.position, Util.QuaternionSafeLookRotation(characterDirection.forward));
-				UnityEngine.Object.Destroy(obj, 1f);
+				explosionEffect = UnityEngine.Object.Instantiate<GameObject>(Assets.DriveExplosion1, base.transform.position, Util.QuaternionSafeLookRotation(characterDirection.forward));
+				UnityEngine.Object.Destroy(explosionEffect, 1f);
 				// Armor and cloak last exactly the change delay, covering the hero until the form
 				// switch.
 				base.characterBody.AddTimedBuff(BuffIndex.ArmorBoost, ChangeDelay);
@@ -757,15 +752,14 @@ namespace EntityStates.SoraStates
 
 		public void SphereAttack(float radius, float distance, float DamageCoefficient, float ProcCoefficient)
 		{
-			List<HurtBoxGroup> list = new List<HurtBoxGroup>();
+			List<HurtBoxGroup> alreadyHit = new List<HurtBoxGroup>();
 			Vector3 position = this.characterMotor.transform.position + Vector3.up * 0.8f + this.characterDirection.forward * distance;
-			float radius2 = radius;
-			foreach (Collider collider in Physics.OverlapSphere(position, radius2, LayerIndex.entityPrecise.mask))
+			foreach (Collider collider in Physics.OverlapSphere(position, radius, LayerIndex.entityPrecise.mask))
 			{
 				HurtBox hurtbox = collider.GetComponentInChildren<HurtBox>();
-				if (list.Where((HurtBoxGroup x) => x == hurtbox.hurtBoxGroup).Count() <= 0 && !(hurtbox.GetComponent<HurtBox>().teamIndex == this.teamComponent.teamIndex))
+				if (alreadyHit.Where(x => x == hurtbox.hurtBoxGroup).Count() <= 0 && hurtbox.GetComponent<HurtBox>().teamIndex != this.teamComponent.teamIndex)
 				{
-					list.Add(hurtbox.hurtBoxGroup);
+					alreadyHit.Add(hurtbox.hurtBoxGroup);
 					DamageInfo damageInfo = new DamageInfo();
 					// Unlike Reflect's burst, this damage scales with the damage stat.
 					damageInfo.damage = damageStat * DamageCoefficient;
@@ -775,8 +769,6 @@ namespace EntityStates.SoraStates
 					damageInfo.crit = base.RollCrit();
 					damageInfo.damageType = DamageType.Silent;
 					hurtbox.healthComponent.TakeDamage(damageInfo);
-					hurtbox = null;
-					damageInfo = null;
 				}
 			}
 		}
@@ -784,9 +776,9 @@ namespace EntityStates.SoraStates
 		public override void FixedUpdate()
 		{
 			base.FixedUpdate();
-			if (obj)
+			if (explosionEffect)
 			{
-				obj.transform.position = this.transform.position;
+				explosionEffect.transform.position = this.transform.position;
 			}
 			// A single 30-unit explosion at 0.2 s, at coefficient 1. hasExploded keeps it to one
 			// hit.
@@ -797,7 +789,7 @@ namespace EntityStates.SoraStates
 			}
 			if (base.fixedAge > ChangeDelay && started)
 			{
-				this.ChangeForm((base.characterDirection.modelAnimator).gameObject.GetComponent<CharacterModel>(), base.characterDirection.modelAnimator.gameObject.GetComponent<Animator>());
+				this.ChangeForm(base.characterDirection.modelAnimator.gameObject.GetComponent<CharacterModel>(), base.characterDirection.modelAnimator.gameObject.GetComponent<Animator>());
 				outer.SetNextStateToMain();
 				return;
 			}
