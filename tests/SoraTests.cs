@@ -14,7 +14,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Each job of the mod, run as the example runs it: the plug-in loaded, its survivor spawned.</summary>
+/// <summary>Each thing the mod does, run as the example runs it: the plug-in loaded, its survivor spawned.</summary>
 public class SoraTests
 {
     readonly Host host = new Host();
